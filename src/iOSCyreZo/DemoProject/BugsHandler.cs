@@ -233,6 +233,8 @@ namespace CyreZo
                         case LogInfoLevel.ERROR:
                             if (Levels.IsEnabled(level))
                             {                                
+                                if (Module == "CyreZo")
+                                    fireLoggingEvent(level, "[" + Module + "]:" + message, Color.Red);
                                 foreach (LogTargetInfo targetInfo in Targets.Values)
                                 {
                                     if (targetInfo.target.GetType() == typeof(TextLogTarget))
@@ -356,10 +358,10 @@ namespace CyreZo
 					string[] arrFiles = Directory.GetFiles(strDir);
 					for (int i=0;i<arrFiles.Length;i++)
 					{
-						DateTime currDateTime = File.GetCreationTime(Path.Combine(strDir,arrFiles[i]));
+						DateTime currDateTime = File.GetCreationTime(arrFiles[i]);
 						DateTime dtTime = DateTime.Now.Subtract(new TimeSpan(intDuration,0,0,0,0));
 						if (currDateTime < dtTime)
-							File.Delete(Path.Combine(strDir,arrFiles[i]));
+							File.Delete(arrFiles[i]);
 					}
 				}
 			}
@@ -792,11 +794,11 @@ namespace CyreZo
 		// Indexer allows the collection
 		// to be accessed as an array by key
 
-		public LogTarget this[int key]
+		public LogTargetInfo this[int key]
 		{
 			get 
 			{
-				return (LogTarget)Dictionary[key];
+				return (LogTargetInfo)Dictionary[key];
 			}
 
 			set 

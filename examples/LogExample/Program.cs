@@ -13,25 +13,27 @@ namespace LogExample
 	{
 		static int Main(string[] args)
 		{
-			if (args.Length == 0)
+			int intFirst = (args.Length > 0 && args[0] == "--encrypt") ? 1 : 0;
+			if (args.Length == intFirst)
 			{
-				Console.WriteLine("usage: LogExample.exe LOGFILE [MESSAGE...]");
+				Console.WriteLine("usage: LogExample.exe [--encrypt] LOGFILE [MESSAGE...]");
 				return 1;
 			}
 
 			BugsHandler objHandler = BugsHandler.Instance;
 			BugsHandler.UIVersion = "LogExample 1.0";
-			BugsHandler.LogFilePath = args[0];
+			BugsHandler.LogFilePath = args[intFirst];
 			BugsHandler.LogEnabled = true;
+			BugsHandler.EncryptLogs = intFirst == 1;
 			BugsHandler.Targets.EnableTargets(LogTargets.LogTarget_Text);
-			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(args[0])));
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(args[intFirst])));
 
 			objHandler.InfoLogged += PrintEvent;
 			objHandler.DebugInfoLogged += PrintEvent;
 			objHandler.ErrorLogged += PrintEvent;
 
 			objHandler.DeleteLogs(30);
-			for (int i = 1; i < args.Length; i++)
+			for (int i = intFirst + 1; i < args.Length; i++)
 			{
 				objHandler.Log(LogInfoLevel.INFO, args[i], "CyreZo");
 				objHandler.Log(LogInfoLevel.DEBUG, args[i], "MAUI");

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using CyreZo;
 using Xunit;
-
-//BugsHandler's state is static
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CyreZo.Tests
 {
@@ -70,6 +71,45 @@ namespace CyreZo.Tests
 			Assert.Contains("StackTrace: System.InvalidOperationException: outer failure", strLog);
 			Assert.Contains("at CyreZo.Tests.BugsHandlerTests.ExceptionLogWritesTheMessagesAndTheStackTrace", strLog);
 			Assert.Contains("Log Level:EXCEPTION", strLog);
+		}
+
+		[Fact]
+		public void EncryptedLogHidesTheCallerAndTheStackTrace()
+		{
+			BugsHandler.EncryptLogs = true;
+			BugsHandler.Instance.Log(LogInfoLevel.INFO, "plain message", "CyreZo");
+			try
+			{
+				throw new InvalidOperationException("plain failure");
+			}
+			catch (Exception objExc)
+			{
+				BugsHandler.Instance.Log(objExc, "CyreZo");
+			}
+			BugsHandler.Instance.Close();
+
+			string[] arrLines = File.ReadAllLines(m_strLogFile);
+			Match objMessage = Regex.Match(arrLines[1], @"\[CYREZO\]\[([^\]]+)\]\[INFO\]plain message$");
+			Assert.Equal("BugsHandlerTests.EncryptedLogHidesTheCallerAndTheStackTrace", Decrypt(objMessage.Groups[1].Value));
+			Match objException = Regex.Match(arrLines[2], @"\[CYREZO\]\[[^\]]+\]\[EXCEPTION\]plain failure\[([^\]]+)\]$");
+			Assert.StartsWith("Stack Tarce: System.InvalidOperationException: plain failure", Decrypt(objException.Groups[1].Value));
+			Assert.Contains("EncryptedLogHidesTheCallerAndTheStackTrace", Decrypt(objException.Groups[1].Value));
+		}
+
+		/// <summary>
+		/// Decrypts with the KeyForLogs of the Keys.xml beside the library.
+		/// </summary>
+		private static string Decrypt(string strBase64)
+		{
+			XmlDocument objDoc = new XmlDocument();
+			objDoc.Load(Path.Combine(Path.GetDirectoryName(typeof(BugsHandler).Assembly.Location), "Keys.xml"));
+			XmlElement objKey = (XmlElement)objDoc.SelectSingleNode("/Keys/Key[@Name='KeyForLogs']");
+			byte[] arrBytes = Convert.FromBase64String(strBase64);
+			using (Aes objAes = Aes.Create())
+			using (ICryptoTransform objDecryptor = objAes.CreateDecryptor(Convert.FromBase64String(objKey.GetAttribute("Key")), Convert.FromBase64String(objKey.GetAttribute("IV"))))
+			{
+				return Encoding.ASCII.GetString(objDecryptor.TransformFinalBlock(arrBytes, 0, arrBytes.Length));
+			}
 		}
 
 		[Fact]

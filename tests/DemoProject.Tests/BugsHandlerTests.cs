@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Security.Cryptography;
@@ -143,6 +144,44 @@ namespace CyreZo.Tests
 			}
 			lstEvents.Sort(StringComparer.Ordinal);
 			Assert.Equal(new string[] { "DEBUG Blue [APP]: debug", "DEBUG Red [APP]: app debug", "ERROR Red [CyreZo]:error", "INFO Black [CyreZo]:info" }, lstEvents);
+		}
+
+		[Fact]
+		public void DebugTargetTracesMessagesAndExceptionsOnlyWithDebugTrace()
+		{
+			StringWriter objWriter = new StringWriter();
+			TextWriterTraceListener objListener = new TextWriterTraceListener(objWriter);
+			Trace.Listeners.Add(objListener);
+			try
+			{
+				BugsHandler.Targets.DisableTargets(LogTargets.LogTarget_Text);
+				BugsHandler.Targets.EnableTargets(LogTargets.LogTarget_Debug);
+				BugsHandler.Instance.Log(LogInfoLevel.INFO, "not traced", "MAUI");
+				BugsHandler.DebugTrace = true;
+				BugsHandler.Instance.Log(LogInfoLevel.ERROR, "traced message", "MAUI");
+				BugsHandler.Instance.Log(new InvalidOperationException("traced failure"), "MAUI");
+				objListener.Flush();
+			}
+			finally
+			{
+				Trace.Listeners.Remove(objListener);
+			}
+			string strTrace = objWriter.ToString();
+			Assert.Contains("[MAUI][ERROR][BugsHandlerTests.DebugTargetTracesMessagesAndExceptionsOnlyWithDebugTrace]traced message", strTrace);
+			Assert.Contains("[MAUI][EXCEPTION]System.InvalidOperationException: traced failure", strTrace);
+			Assert.DoesNotContain("not traced", strTrace);
+		}
+
+		[Fact]
+		public void ShortFormsLogToTheTextFileAndThrow()
+		{
+			BugsHandler.Instance.Log("short message");
+			InvalidOperationException objExc = new InvalidOperationException("short failure");
+			Assert.Throws<ApplicationException>(() => BugsHandler.Instance.Log(objExc, true));
+			string strLog = File.ReadAllText(m_strLogFile);
+			Assert.Contains("Base Module:CyreZo", strLog);
+			Assert.Contains("Message: short message", strLog);
+			Assert.Contains("Message: short failure", strLog);
 		}
 
 		[Fact]

@@ -116,10 +116,12 @@ namespace CyreZo
 
 		public void TraceMessage(string strMsg)
         {
+            Log(LogInfoLevel.DEBUG, strMsg, "CyreZo");
         }
 
         public void TraceMessage(string strCaller, string strMsg)
         {
+            Log(LogInfoLevel.DEBUG, strCaller + ": " + strMsg, "CyreZo");
         }
 
         public void Throw(Exception objExc)
@@ -129,14 +131,19 @@ namespace CyreZo
       
         public void Log(Exception objExc, bool blnThrow)
         {
+            Log(objExc, "CyreZo");
+            if (blnThrow)
+                Throw(objExc);
         }
 
         public void Log(string strMsg)
         {
+            Log(LogInfoLevel.INFO, strMsg, "CyreZo");
         }
 
         public void Log(string strCaller, string strMsg)
         {
+            Log(LogInfoLevel.INFO, strCaller + ": " + strMsg, "CyreZo");
         }
 
         public void Close()
@@ -147,11 +154,12 @@ namespace CyreZo
 
         public void Log(LogInfoLevel level, string message)
         {
+            Log(level, message, "CyreZo");
         }
 
         public void Log(Exception exception)
         {
-           
+            Log(exception, "CyreZo");
         }
 
         #region updated methods
@@ -434,6 +442,7 @@ namespace CyreZo
 				Monitor.Enter(this);
 				if ( m_blnDebugTrace )
 				{
+					Trace.WriteLine("[" + traceExceptionModuleSpecification + "][" + traceExceptionLogLevelSpecification + "]" + objExc.ToString());
          		}
 			}
 			catch ( Exception objInnerExc )
@@ -465,6 +474,7 @@ namespace CyreZo
 				Monitor.Enter(this);
 				if ( m_blnDebugTrace )
 				{
+					Trace.WriteLine("[" + traceModuleSpecification + "][" + traceLogLevelSpecification + "][" + strCaller + "]" + strMsg);
 				}
 			}
 			catch ( Exception objInnerExc )
@@ -480,6 +490,7 @@ namespace CyreZo
 		{
 			if ( m_blnDebugTrace )
 			{
+				Trace.WriteLine(objExc.ToString());
 			}
 		}
 
@@ -568,6 +579,7 @@ namespace CyreZo
 		{
 			if ( m_blnDebugTrace )
 			{
+				Trace.WriteLine(strCaller + ": " + strMsg);
 			}
 		}
 
@@ -575,6 +587,7 @@ namespace CyreZo
 		{
 			if ( m_blnDebugTrace )
 			{
+				Trace.WriteLine(objExc.ToString());
 			}
 		}
 

@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
-using CyreZo;
 using Xunit;
 
 namespace CyreZo.Tests

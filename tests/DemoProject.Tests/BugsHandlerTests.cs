@@ -92,8 +92,9 @@ namespace CyreZo.Tests
 			Match objMessage = Regex.Match(arrLines[1], @"\[CYREZO\]\[([^\]]+)\]\[INFO\]plain message$");
 			Assert.Equal("BugsHandlerTests.EncryptedLogHidesTheCallerAndTheStackTrace", Decrypt(objMessage.Groups[1].Value));
 			Match objException = Regex.Match(arrLines[2], @"\[CYREZO\]\[[^\]]+\]\[EXCEPTION\]plain failure\[([^\]]+)\]$");
-			Assert.StartsWith("Stack Tarce: System.InvalidOperationException: plain failure", Decrypt(objException.Groups[1].Value));
-			Assert.Contains("EncryptedLogHidesTheCallerAndTheStackTrace", Decrypt(objException.Groups[1].Value));
+			string strStackTrace = Decrypt(objException.Groups[1].Value);
+			Assert.StartsWith("Stack Tarce: System.InvalidOperationException: plain failure", strStackTrace);
+			Assert.Contains("EncryptedLogHidesTheCallerAndTheStackTrace", strStackTrace);
 		}
 
 		/// <summary>

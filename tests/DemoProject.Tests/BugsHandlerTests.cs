@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -91,14 +92,16 @@ namespace CyreZo.Tests
 			string[] arrLines = File.ReadAllLines(m_strLogFile);
 			Match objMessage = Regex.Match(arrLines[1], @"\[CYREZO\]\[([^\]]+)\]\[INFO\]plain message$");
 			Assert.Equal("BugsHandlerTests.EncryptedLogHidesTheCallerAndTheStackTrace", Decrypt(objMessage.Groups[1].Value));
-			Match objException = Regex.Match(arrLines[2], @"\[CYREZO\]\[[^\]]+\]\[EXCEPTION\]plain failure\[([^\]]+)\]$");
-			string strStackTrace = Decrypt(objException.Groups[1].Value);
+			Match objException = Regex.Match(arrLines[2], @"\[CYREZO\]\[([^\]]+)\]\[EXCEPTION\]plain failure\[([^\]]+)\]$");
+			Assert.NotEqual(objMessage.Groups[1].Value, objException.Groups[1].Value);
+			Assert.Equal(Decrypt(objMessage.Groups[1].Value), Decrypt(objException.Groups[1].Value));
+			string strStackTrace = Decrypt(objException.Groups[2].Value);
 			Assert.StartsWith("Stack Tarce: System.InvalidOperationException: plain failure", strStackTrace);
 			Assert.Contains("EncryptedLogHidesTheCallerAndTheStackTrace", strStackTrace);
 		}
 
 		/// <summary>
-		/// Decrypts with the KeyForLogs of the Keys.xml beside the library.
+		/// Decrypts with the KeyForLogs of the Keys.xml beside the library and the IV that begins the bytes.
 		/// </summary>
 		private static string Decrypt(string strBase64)
 		{
@@ -107,9 +110,9 @@ namespace CyreZo.Tests
 			XmlElement objKey = (XmlElement)objDoc.SelectSingleNode("/Keys/Key[@Name='KeyForLogs']");
 			byte[] arrBytes = Convert.FromBase64String(strBase64);
 			using (Aes objAes = Aes.Create())
-			using (ICryptoTransform objDecryptor = objAes.CreateDecryptor(Convert.FromBase64String(objKey.GetAttribute("Key")), Convert.FromBase64String(objKey.GetAttribute("IV"))))
+			using (ICryptoTransform objDecryptor = objAes.CreateDecryptor(Convert.FromBase64String(objKey.GetAttribute("Key")), arrBytes.Take(16).ToArray()))
 			{
-				return Encoding.ASCII.GetString(objDecryptor.TransformFinalBlock(arrBytes, 0, arrBytes.Length));
+				return Encoding.ASCII.GetString(objDecryptor.TransformFinalBlock(arrBytes, 16, arrBytes.Length - 16));
 			}
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
@@ -93,16 +94,16 @@ namespace CyreZo
 		}
 
 		/// <summary>
-		/// Encrypts the text's bytes in objEncoding with AES (CBC, PKCS7) and the key's
-		/// own key and IV, and returns them in Base64.
+		/// Encrypts the text's bytes in objEncoding with AES (CBC, PKCS7), the key's
+		/// own key and a new random IV, and returns the IV followed by the encrypted bytes in Base64.
 		/// </summary>
 		public string Encrypt(KeyProperties objKey, string strText, Encoding objEncoding)
 		{
 			byte[] arrBytes = objEncoding.GetBytes(strText);
 			using (Aes objAes = Aes.Create())
-			using (ICryptoTransform objEncryptor = objAes.CreateEncryptor(objKey.Key, objKey.IV))
+			using (ICryptoTransform objEncryptor = objAes.CreateEncryptor(objKey.Key, objAes.IV))
 			{
-				return Convert.ToBase64String(objEncryptor.TransformFinalBlock(arrBytes, 0, arrBytes.Length));
+				return Convert.ToBase64String(objAes.IV.Concat(objEncryptor.TransformFinalBlock(arrBytes, 0, arrBytes.Length)).ToArray());
 			}
 		}
 	}
